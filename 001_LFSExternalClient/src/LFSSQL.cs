@@ -176,7 +176,6 @@ namespace LFS_External_Client
             }
             command.Parameters.AddWithValue("@username", username);
 
-            command.Prepare();
             MySqlDataReader MyDataReader = command.ExecuteReader();
 
             {
@@ -254,7 +253,7 @@ namespace LFS_External_Client
         {
             try
             {
-                OpenDatabase("203.0.113.10", "DATABASE_NAME", "DATABASE_USER", "DATABASE_PASSWORD");
+                OpenDatabase(new SettingsReader().GetDatabaseHost(), "DATABASE_NAME", "DATABASE_USER", "DATABASE_PASSWORD");
                 Query("CREATE TABLE IF NOT EXISTS Users(id INT NOT NULL AUTO_INCREMENT,PRIMARY KEY(id),username char(23) NOT NULL,cash INT NOT NULL,goods INT NOT NULL,distance INT NOT NULL,joindate INT NOT NULL,lastlotto INT NOT NULL,totaltime INT NOT NULL,officertime INT NOT NULL);");
                 Query("CREATE TABLE IF NOT EXISTS Police(username CHAR(23));");
 

@@ -39,7 +39,7 @@ namespace LFS_External_Client
 
         public byte GetUserOfficer(string Username)
         {
-            int cint = SQL.GetOfficer(Username);
+            int cint = Convert.ToInt32(SQL.GetOfficer(Username));
             byte cbyte;
             // Keeps only the lowest byte of the officer value in the platform's byte order, so 256
             // becomes 0 and 300 becomes 44.

@@ -64,6 +64,22 @@ namespace LFS_External_Client
             settingsReader.Close();
             return result;
         }
+        public string GetDatabaseHost()
+        {
+            string result = "null";
+            StreamReader settingsReader = new StreamReader(FileName);
+            string line = null;
+            while (!settingsReader.EndOfStream)
+            {
+                line = settingsReader.ReadLine();
+                if (line.StartsWith("database_host"))
+                {
+                    result = line.Replace("database_host ", "");
+                }
+            }
+            settingsReader.Close();
+            return result;
+        }
         public string GetPrimaryColour()
         {
             string result = "null";

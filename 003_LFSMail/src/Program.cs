@@ -615,8 +615,8 @@ namespace LFSMail
 
         private static void TOC(IS_TOC TOC)
         {
-            Players[GetPlyIdx(TOC.OldUCID)].UniqueID = TOC.NewUCID;
-            Players[GetPlyIdx(TOC.OldUCID)].PlayerID = TOC.PLID;
+            Players[GetPlyIdx(TOC.PLID)].UniqueID = TOC.NewUCID;
+            Players[GetPlyIdx(TOC.PLID)].PlayerID = TOC.PLID;
         }
 
         private static void MSO(IS_MSO MSO)

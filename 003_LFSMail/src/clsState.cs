@@ -11,7 +11,7 @@ namespace LFSMail
     {
         //This class will store the current state of the server
 
-        private static Flags.StateFlags _flags;
+        private static LFS_External.InSim.Flags.StateFlags _flags;
         /// <summary>
         /// Counts are bytes, so values above 255 wrap around in unchecked code.
         /// </summary>
