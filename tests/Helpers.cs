@@ -132,12 +132,17 @@ class LFSMailProcess : IDisposable
     /// Options are "key=value" lines. The master settings download goes to proxy, by default a
     /// closed port, so that it fails at once.
     /// </summary>
-    public LFSMailProcess(params string[] options) : this("http://127.0.0.1:9", true, options)
+    public LFSMailProcess(params string[] options) : this("http://127.0.0.1:9", null, true, options)
     {
     }
 
-    public LFSMailProcess(string proxy, bool connects, params string[] options)
+    /// <summary>
+    /// masterCopy, when given, is copied in as master_mysql.dat before the start.
+    /// </summary>
+    public LFSMailProcess(string proxy, string masterCopy, bool connects, params string[] options)
     {
+        if (masterCopy != null)
+            File.Copy(masterCopy, Path.Combine(Dir, "master_mysql.dat"));
         List<string> config = File.ReadAllText(Db.Built("config.txt")).Split(new string[] { "\r\n" }, StringSplitOptions.None).ToList();
         foreach (string option in options.Concat(new string[] { "insim_tcpport=" + Host.Port }))
             config = config.Select(l => l.StartsWith(option.Split('=')[0] + "=") ? option : l).ToList();
