@@ -108,7 +108,7 @@ public class LFSMailTests
             Connect(mail, 3, none, 0);
             Assert.Single(mail.Host.Until("MTC ucid=3 plid=0 " + Notify), l => l.Contains("ucid=3"));
             Connect(mail, 4, Db.Name("reply"));
-            Assert.DoesNotContain(mail.Sync(4).Take(1), l => l.Contains(Notify));
+            Assert.DoesNotContain(mail.Sync(4), l => l.Contains(Notify));
         }
     }
 
