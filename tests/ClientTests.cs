@@ -129,6 +129,9 @@ public class ClientTests
         Assert.True(info.GetUser(ref loaded, a));
         Assert.Equal(new object[] { 500, 77, conn.JoinDate }, new object[] { loaded.Cash, loaded.TotalTime, loaded.JoinDate });
         info.NewUser(ref loaded, a, true);
+        clsConnection stale = new clsConnection();
+        stale.Username = b;
+        info.NewUser(ref stale, a, true);
         Assert.Equal(1L, Count("Users WHERE username=@0", a));
         info.NewUser(ref loaded, a, false);
         Assert.Equal(2L, Count("Users WHERE username=@0", a));

@@ -144,11 +144,13 @@ public class LFSMailTests
             Connect(mail, 2, Db.Name("b"));
             Connect(mail, 3, Db.Name("c"));
             Connect(mail, 4, Db.Name("d"));
+            mail.Host.Send("TOC 99 1 4");
             mail.Host.Send("NPL 11 1 A XRT");
             mail.Host.Send("NPL 12 4 D XRT");
             mail.Host.Send("PLL 12");
             mail.Host.Send("NPL 13 2 B XRT");
             mail.Host.Send("TOC 13 2 3");
+            mail.Host.Send("TOC 99 1 4");
             mail.Host.Send("STA 1 3 0");
             mail.Sync(1);
             Thread.Sleep(TimeSpan.FromSeconds(63) - started.Elapsed);
@@ -204,7 +206,7 @@ public class LFSMailTests
             mail.Host.Send("BTC 1 40 225");
             mail.Host.Expect("text=^2Your LFS mail has been sent");
             foreach (string to in new string[] { bob, carol })
-                Assert.StartsWith("line 1\nline 2\n", (string)Db.Scalar(Db.Mail, "SELECT contents FROM mail WHERE srcplayer=@0 AND destplayer=@1 AND subject='Hello'", alice, to));
+                Assert.Equal(string.Concat(Enumerable.Range(1, 10).Select(i => "line " + i + "\n")), (string)Db.Scalar(Db.Mail, "SELECT contents FROM mail WHERE srcplayer=@0 AND destplayer=@1 AND subject='Hello'", alice, to));
         }
     }
 

@@ -30,6 +30,7 @@ namespace LFS_External_Client
             // creates nothing for it.
             if (Username != "")
             {
+                c.Username = Username;
                 bool e = SQL.GetUser(ref c);
                 if (!e)
                     return false;

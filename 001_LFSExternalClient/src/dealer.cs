@@ -62,7 +62,7 @@ namespace LFS_External_Client
         {
             // Resale is 70% of price, truncated toward zero: XFG 4500 gives 3150, UF1 3000 gives
             // 2100.
-            return (int)(Convert.ToDouble(GetCarPrice(CarName)) * 0.70);
+            return GetCarPrice(CarName) * 70 / 100;
         }
     }
 }

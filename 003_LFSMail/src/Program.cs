@@ -302,7 +302,7 @@ namespace LFSMail
                     return i;
                 }
             }
-            return 0;
+            return byte.MaxValue;
         }
 
         public static byte GetPlyIdx(Int32 PLID)
@@ -389,11 +389,12 @@ namespace LFSMail
             char[] seperator1 = new char[] {'='};
             string[] seperator2 = new string[] {"//"};
             string[] LinesBuffer = sr.ReadToEnd().Split(seperator);
+            sr.Close();
             for (int i = 0; i < LinesBuffer.Length; i++)
             {
                 string[] tmp = LinesBuffer[i].Split(seperator2, StringSplitOptions.None);
                 LinesBuffer[i] = tmp[0].Trim();
-                string[] tmp2 = LinesBuffer[i].Split(seperator1);
+                string[] tmp2 = LinesBuffer[i].Split(seperator1, 2);
                 if (tmp2.Length > 1)
                 {
                     string option = tmp2[0].ToLower().Trim();
@@ -615,6 +616,8 @@ namespace LFSMail
 
         private static void TOC(IS_TOC TOC)
         {
+            if (!Players.Exists(p => p.PlayerID == TOC.PLID))
+                return;
             Players[GetPlyIdx(TOC.PLID)].UniqueID = TOC.NewUCID;
             Players[GetPlyIdx(TOC.PLID)].PlayerID = TOC.PLID;
         }
@@ -750,11 +753,11 @@ namespace LFSMail
 
         private static void BTC(IS_BTC BTC)
         {
-            if (DB.State != System.Data.ConnectionState.Open)
-                DB.Open();
-
             try
             {
+                if (DB.State != System.Data.ConnectionState.Open)
+                    DB.Open();
+
                 switch (BTC.ReqI)
                 {
                     #region Shift + I
@@ -907,7 +910,7 @@ namespace LFSMail
                                         }
                                         foreach (clsConnection conn in Connections)
                                         {
-                                            if (conn.Username.ToLower() == tmpMail.DestUser.ToLower())
+                                            if (tmpMail.DestUser.ToLower().Split(';').Any(u => u.Trim() == conn.Username.ToLower()))
                                             {
                                                 CheckForNewMail(conn.UniqueID);
                                             }
@@ -1030,7 +1033,7 @@ namespace LFSMail
 
                     case 20:
                         {
-                            if (cfg.PM_ApplyBadLanguageFilter || cfg.LFSMail_EnableBadLanguageFilter)
+                            if (cfg.PM_ApplyBadLanguageFilter)
                                 BTT.Text = BagLang(BTT.Text);
 
                             InSim.Send_MTC_MessageToConnection("^7> ^2PM from ^7" + Connections[GetConnIdx(BTT.UCID)].PlayerName + "^7:", BTT.ClickID, 0); //show  message to receiver
@@ -1111,6 +1114,7 @@ namespace LFSMail
                                                                 "Enter line",
                                                                 ButtonStyles.ISB_DARK,
                                                                 5, 30, 59, 10, 96, MNU_BTN_ADDLI, BTT.UCID, 40, false);
+                                                    break;
                                                 }
 
                                                 lfsmail.Contents = lfsmail.Contents + BTT.Text + '\n';

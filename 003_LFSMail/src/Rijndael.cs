@@ -92,11 +92,14 @@ namespace LFSMail
             CryptoStream cryptoStream = new CryptoStream(memoryStream, Decryptor, CryptoStreamMode.Read);
 
 
-            // Plaintext is never longer than its ciphertext, so this buffer is big enough. Only
-            // the first DecryptedByteCount bytes are decoded.
+            // Plaintext is never longer than its ciphertext, so this buffer is big enough. Reads
+            // until the stream ends, as one Read may return only part; only the first
+            // DecryptedByteCount bytes are decoded.
             byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 
-            int DecryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+            int DecryptedByteCount = 0, ReadCount;
+            while ((ReadCount = cryptoStream.Read(plainTextBytes, DecryptedByteCount, plainTextBytes.Length - DecryptedByteCount)) > 0)
+                DecryptedByteCount += ReadCount;
 
 
 
