@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Installs what the programs and tests need from Debian's packages, starts MariaDB when it isn't
-# running and creates the databases, users and tables from the SQL files of 001 and 003.
+# running and creates the databases, users and tables from the SQL files of LFS_External_Client and
+# LFSMail.
 set -e
 cd "$(dirname "$0")"
 missing=""
@@ -16,5 +17,5 @@ if ! mariadb-admin ping >/dev/null 2>&1; then
   (mariadbd --user=mysql >/tmp/mariadb.log 2>&1 &)
   for i in $(seq 60); do mariadb-admin ping >/dev/null 2>&1 && break; sleep 1; done
 fi
-mariadb < 001_LFSExternalClient/setup.sql
-mariadb < 003_LFSMail/mail.sql
+mariadb < LFS_External_Client/setup.sql
+mariadb < LFSMail/mail.sql
