@@ -960,20 +960,20 @@ namespace LFSMail
                             BTC.ClickID--;                              // return to actual click id
 
                             byte i = 1;
-                            int idbackup = 0;
+                            int mailid = 0;
                             while (reader.Read())                       // check each players mailbox
                             {
                                 if (i == BTC.ClickID)
                                 {
-                                    idbackup = reader.GetInt32(0);
+                                    mailid = reader.GetInt32(0);
                                     break;
                                 }
                                 i += 2;
                             }
                             reader.Close();
 
-                            if (idbackup > 0)                           // if check passed, delete the mail
-                                MySql_Query("UPDATE " + cfg.MySql_MailTableName + " SET in_del='Y' WHERE mailid='" + idbackup + "'");
+                            if (mailid > 0)                             // if check passed, delete the mail
+                                MySql_Query("UPDATE " + cfg.MySql_MailTableName + " SET in_del='Y' WHERE mailid='" + mailid + "'");
 
                             ShowMailMenu(BTC.UCID, MailMenu.Inbox, 0, null, null);
                             break;
@@ -990,20 +990,20 @@ namespace LFSMail
                             BTC.ClickID--;                              // return to actual click id
 
                             byte i = 1;
-                            int idbackup = 0;
+                            int mailid = 0;
                             while (reader.Read())                       // check each players mailbox
                             {
                                 if (i == BTC.ClickID)
                                 {
-                                    idbackup = reader.GetInt32(0);
+                                    mailid = reader.GetInt32(0);
                                     break;
                                 }
                                 i += 2;
                             }
                             reader.Close();
 
-                            if (idbackup > 0)                           // if check passed, delete the mail
-                                MySql_Query("UPDATE " + cfg.MySql_MailTableName + " SET out_del='Y' WHERE mailid='" + idbackup + "'");
+                            if (mailid > 0)                             // if check passed, delete the mail
+                                MySql_Query("UPDATE " + cfg.MySql_MailTableName + " SET out_del='Y' WHERE mailid='" + mailid + "'");
 
                             ShowMailMenu(BTC.UCID, MailMenu.Sent, 0, null, null);
                             break;
@@ -1034,7 +1034,7 @@ namespace LFSMail
                     case 20:
                         {
                             if (cfg.PM_ApplyBadLanguageFilter)
-                                BTT.Text = BagLang(BTT.Text);
+                                BTT.Text = BadLang(BTT.Text);
 
                             InSim.Send_MTC_MessageToConnection("^7> ^2PM from ^7" + Connections[GetConnIdx(BTT.UCID)].PlayerName + "^7:", BTT.ClickID, 0); //show  message to receiver
                             InSim.Send_MTC_MessageToConnection("^7> ^2" + BTT.Text, BTT.ClickID, 0);
@@ -1257,7 +1257,7 @@ namespace LFSMail
             }
         }
 
-        private static string BagLang(string Source)
+        private static string BadLang(string Source)
         {
             for (int i = 0; i < cfg.LFSMail_LanguageFilter.Length; i++)
             {
@@ -1267,26 +1267,26 @@ namespace LFSMail
                     {
                         char[] seperator = new char[]{' '};                                                                 // Create seperator
                         string[] split = cfg.LFSMail_LanguageFilter[i].Split(seperator);                                    // Split LanguageFilter string...
-                        string lolstr = "";                                                                                 // Create new string
+                        string mask = "";                                                                                   // Create new string
                         for (int j = 0; j < split.Length; j++)                                                              // Loop through each split
                         {
                             for (int f = 0; f < split[j].Length; f++)
                             {
-                                lolstr = lolstr + "*";
+                                mask = mask + "*";
                             }
                             if (j != split.Length - 1)
-                                lolstr = lolstr + ' ';
+                                mask = mask + ' ';
                         }
-                        Source = ReplaceEx(Source, cfg.LFSMail_LanguageFilter[i], lolstr);                                  // Then finally, update the source and return it
+                        Source = ReplaceEx(Source, cfg.LFSMail_LanguageFilter[i], mask);                                    // Then finally, update the source and return it
                     }
                     else                                                                                                    // If it doesn't have any spaces, do that instead
                     {
-                        string moldfaker = "";
+                        string mask = "";
                         for (int j = 0; j < cfg.LFSMail_LanguageFilter[i].Length; j++)                                      // add a * for each character in the string
                         {
-                            moldfaker = moldfaker + "*";
+                            mask = mask + "*";
                         }
-                        Source = ReplaceEx(Source, cfg.LFSMail_LanguageFilter[i], moldfaker);                               // replace it
+                        Source = ReplaceEx(Source, cfg.LFSMail_LanguageFilter[i], mask);                                    // replace it
                     }
                 }
             }
@@ -1573,7 +1573,7 @@ namespace LFSMail
                                         for (int i = 0; i < lines.Length; i++)
                                         {
                                             if (cfg.LFSMail_EnableBadLanguageFilter)
-                                                lines[i] = BagLang(lines[i]);
+                                                lines[i] = BadLang(lines[i]);
                                             InSim.Send_BTN_CreateButton("^7" + lines[i],
                                                                        ButtonStyles.ISB_LEFT,
                                                                        5, 115, CurY2, 10, CurZ2, UCID, 40, false);
@@ -1631,7 +1631,7 @@ namespace LFSMail
                                         for (int i = 0; i < lines.Length; i++)
                                         {
                                             if (cfg.LFSMail_EnableBadLanguageFilter)
-                                                lines[i] = BagLang(lines[i]);
+                                                lines[i] = BadLang(lines[i]);
                                             InSim.Send_BTN_CreateButton("^7" + lines[i],
                                                                        ButtonStyles.ISB_LEFT,
                                                                        5, 115, CurY2, 10, CurZ2, UCID, 40, false);

@@ -19,7 +19,7 @@ namespace LFSMail
         private static byte _numfinished;
         private static byte _numplayers;
         private static byte _qualmins;
-        private static byte _raceinfprogress;
+        private static byte _raceinprogress;
         private static byte _racelaps;
         private static string _track;
         private static byte _weather;
@@ -97,11 +97,11 @@ namespace LFSMail
         {
             set
             {
-                _raceinfprogress = value;
+                _raceinprogress = value;
             }
             get
             {
-                return _raceinfprogress;
+                return _raceinprogress;
             }
         }
 
