@@ -131,7 +131,7 @@ namespace LFSMail
             Console.WriteLine("Connecting to InSim...");
             try
             {
-                config = new ConnectionSettings(cfg.InSim_Host, cfg.InSim_TCPPort, (ushort)0, InSimFlags.ISF_MCI, cfg.InSim_PrefixChar, (ushort)0, cfg.InSim_Pass, "LFS Mail");
+                config = new ConnectionSettings(cfg.InSim_Host, cfg.InSim_TCPPort, 0, InSimFlags.ISF_MCI, cfg.InSim_PrefixChar, 0, cfg.InSim_Pass, "LFS Mail");
                 InSim = new InSimInterface(config);
                 InSim.Connect();
                 Thread.Sleep(500);
@@ -619,7 +619,6 @@ namespace LFSMail
             if (!Players.Exists(p => p.PlayerID == TOC.PLID))
                 return;
             Players[GetPlyIdx(TOC.PLID)].UniqueID = TOC.NewUCID;
-            Players[GetPlyIdx(TOC.PLID)].PlayerID = TOC.PLID;
         }
 
         private static void MSO(IS_MSO MSO)
@@ -1581,9 +1580,8 @@ namespace LFSMail
                                             CurZ2--;
                                         }
 
-                                        uint rid = reader.GetUInt32(0);
                                         #endregion
-                                        updatestr = rid.ToString();
+                                        updatestr = reader.GetUInt32(0).ToString();
                                         //put destuser & subject into reply mail
                                         Mail2.Subject = reader.GetString(3);
                                         Mail2.DestUser = reader.GetString(2);

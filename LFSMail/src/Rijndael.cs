@@ -56,9 +56,7 @@ namespace LFSMail
 
 
 
-            string cipherText = Convert.ToBase64String(cipherTextBytes);
-
-            return cipherText;
+            return Convert.ToBase64String(cipherTextBytes);
         }
 
         /// <summary>
@@ -107,10 +105,7 @@ namespace LFSMail
 
             cryptoStream.Close();
 
-            string plainText = System.Text.Encoding.UTF8.GetString(plainTextBytes, 0, DecryptedByteCount);
-
-
-            return plainText;
+            return System.Text.Encoding.UTF8.GetString(plainTextBytes, 0, DecryptedByteCount);
         }
     }
 
