@@ -163,7 +163,7 @@ namespace LFS_External_Client
         public List<string> GetCars(string username)
         {
             if (username == "") return new List<string>();
-            List<string> x = new List<string>();
+            List<string> owned = new List<string>();
             MySqlCommand command = new MySqlCommand();
             command.Connection = SQL;
 
@@ -178,29 +178,27 @@ namespace LFS_External_Client
 
             MySqlDataReader MyDataReader = command.ExecuteReader();
 
+            int i = 0;
+            while (true)
             {
-                int i = 0;
-                while (true)
+                if (MyDataReader.Read())
                 {
-                    if (MyDataReader.Read())
-                    {
-                        // Any row whose first column is non-empty marks the car as owned; index i
-                        // tracks which car table the current result set belongs to.
-                        if (MyDataReader.GetString(0) != "") x.Add(Cars[i]);
-                    }
-                    else
-                    {
-                        // A failed Read means the current result set is exhausted, so the car
-                        // index advances before moving to the next set; the order of results must
-                        // match the order of Cars.
-                        i++;
-                        if (MyDataReader.NextResult() == false) break;
-                    }
+                    // Any row whose first column is non-empty marks the car as owned; index i
+                    // tracks which car table the current result set belongs to.
+                    if (MyDataReader.GetString(0) != "") owned.Add(Cars[i]);
                 }
-
-                MyDataReader.Close();
-                return x;
+                else
+                {
+                    // A failed Read means the current result set is exhausted, so the car
+                    // index advances before moving to the next set; the order of results must
+                    // match the order of Cars.
+                    i++;
+                    if (MyDataReader.NextResult() == false) break;
+                }
             }
+
+            MyDataReader.Close();
+            return owned;
         }
 
         public void RemoveUser(string username)
@@ -214,7 +212,7 @@ namespace LFS_External_Client
             MySqlCommand command = new MySqlCommand();
             command.Connection = SQL;
 
-            command.CommandText += "SELECT * FROM Police WHERE username=@username;";
+            command.CommandText = "SELECT * FROM Police WHERE username=@username;";
             command.Parameters.AddWithValue("@username", username);
 
             command.Prepare();

@@ -31,8 +31,7 @@ namespace LFS_External_Client
             if (Username != "")
             {
                 c.Username = Username;
-                bool e = SQL.GetUser(ref c);
-                if (!e)
+                if (!SQL.GetUser(ref c))
                     return false;
             }
             return true;
@@ -40,12 +39,7 @@ namespace LFS_External_Client
 
         public byte GetUserOfficer(string Username)
         {
-            int cint = Convert.ToInt32(SQL.GetOfficer(Username));
-            byte cbyte;
-            // Keeps only the lowest byte of the officer value in the platform's byte order, so 256
-            // becomes 0 and 300 becomes 44.
-            cbyte = BitConverter.GetBytes(cint)[0];
-            return cbyte;
+            return Convert.ToByte(SQL.GetOfficer(Username));
         }
 
         /// <summary>
