@@ -1058,13 +1058,13 @@ namespace LFSMail
                                     string[] lines;
 
                                     byte CurY = 67;
-                                    byte CurZ = 222;
+                                    byte CurZ = MNU_BTN_LOWEST;
 
                                     switch (BTT.ClickID)
                                     {
                                         case MNU_BTN_TOUSR: //Username
                                             {
-                                                InSim.Send_BFN_DeleteButton(BtnFunc.BFN_DEL_BTN, 224, BTT.UCID);
+                                                InSim.Send_BFN_DeleteButton(BtnFunc.BFN_DEL_BTN, MNU_BAR_NMERR, BTT.UCID);
 
                                                 lfsmail.DestUser = BTT.Text;
                                                 InSim.Send_BTN_CreateButton("^3" + lfsmail.Subject, ButtonStyles.ISB_DARK | ButtonStyles.ISB_LEFT,
@@ -1085,7 +1085,7 @@ namespace LFSMail
 
                                         case MNU_BTN_SUBJE: //Subject
                                             {
-                                                InSim.Send_BFN_DeleteButton(BtnFunc.BFN_DEL_BTN, 224, BTT.UCID);
+                                                InSim.Send_BFN_DeleteButton(BtnFunc.BFN_DEL_BTN, MNU_BAR_NMERR, BTT.UCID);
 
                                                 lfsmail.Subject = BTT.Text;
                                                 InSim.Send_BTN_CreateButton("^3" + lfsmail.Subject, ButtonStyles.ISB_DARK | ButtonStyles.ISB_LEFT,
@@ -1105,7 +1105,7 @@ namespace LFSMail
 
                                         case MNU_BTN_ADDLI: //New line
                                             {
-                                                InSim.Send_BFN_DeleteButton(BtnFunc.BFN_DEL_BTN, 224, BTT.UCID);
+                                                InSim.Send_BFN_DeleteButton(BtnFunc.BFN_DEL_BTN, MNU_BAR_NMERR, BTT.UCID);
 
                                                 if (lfsmail.LineCount >= 10)
                                                 {
@@ -1520,7 +1520,7 @@ namespace LFSMail
 
                 if (ShowID > 0)
                 {
-                    for (byte i = 222; i >= 212; i--)
+                    for (byte i = MNU_BTN_LOWEST; i >= 212; i--)
                         InSim.Send_BFN_DeleteButton(BtnFunc.BFN_DEL_BTN, i, UCID);
                     CurY += 5;
                     switch (Menu)
@@ -1567,7 +1567,7 @@ namespace LFSMail
                                         string[] lines = reader.GetString(4).Split(lineseperator);
 
                                         byte CurY2 = (byte)(CurY + 15);
-                                        byte CurZ2 = 222;
+                                        byte CurZ2 = MNU_BTN_LOWEST;
 
                                         for (int i = 0; i < lines.Length; i++)
                                         {
@@ -1624,7 +1624,7 @@ namespace LFSMail
                                         string[] lines = reader.GetString(4).Split(lineseperator);
 
                                         byte CurY2 = (byte)(CurY + 15);
-                                        byte CurZ2 = 222;
+                                        byte CurZ2 = MNU_BTN_LOWEST;
 
                                         for (int i = 0; i < lines.Length; i++)
                                         {
