@@ -63,12 +63,12 @@ namespace LFS_External.InSim
 		public delegate void AXC_EventHandler();
 		/// <summary>
 		/// The raw race time is passed as given, as an unsigned value. It cannot be negative, and
-		/// the shown code does not convert or check it.
+		/// the library does not convert or check it.
 		/// </summary>
 		public delegate void RTP_EventHandler(uint RaceTime);
 		/// <summary>
-		/// The action arrives as a bare byte, which may hold any value from 0 to 255. The shown
-		/// code does not limit it to a defined set, so handlers should cope with values they don't
+		/// The action arrives as a bare byte, which may hold any value from 0 to 255. The
+		/// library does not limit it to a defined set, so handlers should cope with values they don't
 		/// expect.
 		/// </summary>
 		public delegate void VTA_EventHandler(byte Action);
